@@ -31,7 +31,7 @@ namespace Updater
         {
             try
             {
-                string latestVersionContent = client.DownloadString("https://updates.example/raw/version").Trim();
+                string latestVersionContent = client.DownloadString(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "raw/version").Trim();
 
                 if (latestVersionContent == "0.1")
                 {
@@ -75,7 +75,7 @@ namespace Updater
                     };
 
                     // Start downloading new cleaner
-                    client.DownloadFileAsync(new Uri("https://updates.example/releases/WindowsFormsApp14.exe"), downloadPath);
+                    client.DownloadFileAsync(new Uri(System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "releases/WindowsFormsApp14.exe"), downloadPath);
                 }
 
                 MessageBox.Show("Обновление началось, ожидайте завершения загрузки.", "Информация", MessageBoxButtons.OK, MessageBoxIcon.Information);
