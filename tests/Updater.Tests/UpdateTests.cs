@@ -28,7 +28,7 @@ namespace Updater.Tests
             var config = ConfigurationManager.OpenMappedExeConfiguration(
                 new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
                 ConfigurationUserLevel.None);
-            config.AppSettings.Settings.Add("UpdateServer", new Uri(server + "/").AbsoluteUri);
+            config.AppSettings.Settings["UpdateServer"].Value = new Uri(server + "/").AbsoluteUri;
             config.Save();
             ConfigurationManager.RefreshSection("appSettings");
         }
