@@ -110,6 +110,7 @@ namespace Updater
                 foreach (var process in cleanerProcesses)
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
             }
             catch (Exception)
@@ -125,6 +126,7 @@ namespace Updater
                 foreach (var process in processes)
                 {
                     process.Kill();
+                    process.WaitForExit();
                 }
             }
             catch (Exception)
