@@ -66,6 +66,11 @@ namespace Updater
                     // Rename the download to the old cleaner's filename once it completes
                     client.DownloadFileCompleted += (s, e) =>
                     {
+                        if (e.Error != null || e.Cancelled)
+                        {
+                            MessageBox.Show("Не удалось загрузить обновление.", "Ошибка", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                            return;
+                        }
                         string newFilename = Path.Combine(Path.GetDirectoryName(cleanerPath), oldCleanerName);
                         File.Move(downloadPath, newFilename);
 

@@ -10,7 +10,7 @@ using Xunit;
 namespace Updater.Tests
 {
     // One update server for all tests (appSettings is read once): a folder that UpdateServer points at (file:///).
-    // A timer answers the dialog and the error box, and bounds each test in time.
+    // A timer answers the dialog and the message boxes, and bounds each test in time.
     public class UpdateTests : IDisposable
     {
         private static readonly string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update-server");
@@ -24,7 +24,6 @@ namespace Updater.Tests
         {
             Directory.CreateDirectory(Path.Combine(server, "raw"));
             Directory.CreateDirectory(Path.Combine(server, "releases"));
-            File.Copy(released, Path.Combine(server, "releases", "WindowsFormsApp14.exe"), true);
             var config = ConfigurationManager.OpenMappedExeConfiguration(
                 new ExeConfigurationFileMap { ExeConfigFilename = AppDomain.CurrentDomain.SetupInformation.ConfigurationFile },
                 ConfigurationUserLevel.None);
@@ -35,6 +34,8 @@ namespace Updater.Tests
 
         public UpdateTests()
         {
+            File.WriteAllText(Path.Combine(server, "raw", "version"), "0.2");
+            File.Copy(released, Path.Combine(server, "releases", "WindowsFormsApp14.exe"), true);
             answers.Tick += Answer;
             answers.Start();
         }
@@ -46,7 +47,6 @@ namespace Updater.Tests
                 Directory.Delete(Path.GetDirectoryName(pick), true);
         }
 
-        // The box "Обновление началось…" is left to the download's completion handler, which closes it.
         private void Answer(object sender, EventArgs e)
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
@@ -58,7 +58,7 @@ namespace Updater.Tests
                         form.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = pick;
                     form.Controls.OfType<Button>().Single(b => b.Text == (pick != null ? "Open" : "Cancel")).PerformClick();
                 }
-                else if (form.GetType().Name == "MessageBoxForm" && form.Text == "Ошибка")
+                else if (form.GetType().Name == "MessageBoxForm")
                 {
                     shown.Add(form.Text);
                     form.Close();
@@ -84,7 +84,6 @@ namespace Updater.Tests
         [Fact]
         public void UpdateStopsThePickedCleanerAndReplacesItWithTheRelease()
         {
-            File.WriteAllText(Path.Combine(server, "raw", "version"), "0.2");
             string folder = Directory.CreateDirectory(Path.Combine(server, "cleaner")).FullName;
             pick = Path.Combine(folder, "Windows.exe");
             File.Copy("/bin/sleep", pick);
@@ -103,9 +102,24 @@ namespace Updater.Tests
         }
 
         [Fact]
+        public void FailedDownloadShowsTheError()
+        {
+            File.Delete(Path.Combine(server, "releases", "WindowsFormsApp14.exe"));
+            pick = Path.Combine(Directory.CreateDirectory(Path.Combine(server, "cleaner")).FullName, "Windows.exe");
+            File.WriteAllText(pick, "");
+            var form = new Update();
+
+            form.Show();
+            while (!shown.Contains("Ошибка") && DateTime.Now < deadline)
+                Application.DoEvents();
+
+            Assert.Contains("Ошибка", shown);
+            form.Dispose();
+        }
+
+        [Fact]
         public void NoCleanerPickedShowsTheErrorAndTheButtonChecksAgain()
         {
-            File.WriteAllText(Path.Combine(server, "raw", "version"), "0.2");
             using (var form = new Update())
             {
                 form.Show();
