@@ -63,7 +63,8 @@ namespace Updater
                     // Temporary download path next to the old cleaner
                     string downloadPath = Path.Combine(Path.GetDirectoryName(cleanerPath), "update.exe");
 
-                    // Rename the download to the old cleaner's filename once it completes
+                    // Rename the download to the old cleaner's filename once it completes (a new client, so no earlier handler runs again)
+                    client = new WebClient();
                     client.DownloadFileCompleted += (s, e) =>
                     {
                         if (e.Error != null || e.Cancelled)
