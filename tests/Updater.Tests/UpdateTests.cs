@@ -10,7 +10,7 @@ using Xunit;
 namespace Updater.Tests
 {
     // One update server for all tests (appSettings is read once): a folder that UpdateServer points at (file:///).
-    // A timer answers the dialog and the message boxes, and bounds each test in time.
+    // A timer answers the dialog and the message boxes (not "Информация" before an error: the program's exit closes it), and bounds each test in time.
     public class UpdateTests : IDisposable
     {
         private static readonly string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "update-server");
@@ -58,7 +58,7 @@ namespace Updater.Tests
                         form.Controls.OfType<ComboBox>().Single(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = pick;
                     form.Controls.OfType<Button>().Single(b => b.Text == (pick != null ? "Open" : "Cancel")).PerformClick();
                 }
-                else if (form.GetType().Name == "MessageBoxForm")
+                else if (form.GetType().Name == "MessageBoxForm" && (form.Text != "Информация" || shown.Contains("Ошибка")))
                 {
                     shown.Add(form.Text);
                     form.Close();
