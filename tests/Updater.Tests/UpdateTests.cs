@@ -91,8 +91,6 @@ namespace Updater.Tests
             var form = new Update();
 
             form.Show();
-            while (!form.IsDisposed && DateTime.Now < deadline.AddSeconds(5))
-                Application.DoEvents();
 
             Assert.True(DateTime.Now < deadline);
             Assert.True(form.IsDisposed);
@@ -107,14 +105,12 @@ namespace Updater.Tests
             File.Delete(Path.Combine(server, "releases", "WindowsFormsApp14.exe"));
             pick = Path.Combine(Directory.CreateDirectory(Path.Combine(server, "cleaner")).FullName, "Windows.exe");
             File.WriteAllText(pick, "");
-            var form = new Update();
+            using (var form = new Update())
+            {
+                form.Show();
 
-            form.Show();
-            while (!shown.Contains("Ошибка") && DateTime.Now < deadline)
-                Application.DoEvents();
-
-            Assert.Contains("Ошибка", shown);
-            form.Dispose();
+                Assert.Contains("Ошибка", shown);
+            }
         }
 
         [Fact]
